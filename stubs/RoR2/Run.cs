@@ -85,16 +85,22 @@ namespace RoR2
                 InputBankTest bank = player.inputBank;
                 bank.moveVector = move;
                 bank.aimDirection = aim;
-                bool Down(int i) => held[i] || pressed[i];
-                bank.skill1.PushState(Down(0));
-                bank.skill2.PushState(Down(1));
-                bank.skill3.PushState(Down(2));
-                bank.skill4.PushState(Down(3));
-                bank.jump.PushState(Down(4));
-                bank.sprint.PushState(Down(5));
+                Push(ref bank.skill1, 0);
+                Push(ref bank.skill2, 1);
+                Push(ref bank.skill3, 2);
+                Push(ref bank.skill4, 3);
+                Push(ref bank.jump, 4);
+                Push(ref bank.sprint, 5);
             }
             Array.Clear(pressed, 0, pressed.Length);
             Engine.Step();
+        }
+
+        /// <summary>A press is a fresh press even right after another one.</summary>
+        void Push(ref InputButtonState button, int i)
+        {
+            if (pressed[i]) button.PushState(false);
+            button.PushState(held[i] || pressed[i]);
         }
 
         public void Wait(float seconds)
