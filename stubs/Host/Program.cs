@@ -2,6 +2,7 @@
 // registered, then runs a game from commands read on standard input, one a line, printing each
 // sound, effect, damage and death as it happens.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using BepInEx;
@@ -16,6 +17,7 @@ class Program
 
     static void Main()
     {
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Engine.reported += Console.WriteLine;
         BaseUnityPlugin plugin = Chainloader.Load(Assembly.Load("Liberator"));
         BepInPlugin info = plugin.GetType().GetCustomAttribute<BepInPlugin>();

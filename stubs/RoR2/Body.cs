@@ -137,7 +137,7 @@ namespace RoR2
     {
         public float damage, procCoefficient = 1f;
         public bool crit, rejected, canRejectForce = true;
-        public GameObject attacker, inflictor;
+        public GameObject attacker;
         public Vector3 position, force;
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
@@ -203,7 +203,6 @@ namespace RoR2
         public float moveSpeed { get; private set; }
         public float acceleration { get; private set; }
         public int maxJumpCount { get; private set; }
-        public float spreadBloom { get; private set; }
 
         public HealthComponent healthComponent { get; private set; }
         public TeamComponent teamComponent { get; private set; }
@@ -236,7 +235,6 @@ namespace RoR2
             foreach (var t in timedBuffs.Where(t => t.end <= Time.time).ToList()) { timedBuffs.Remove(t); RemoveBuff(t.buff); }
             outOfDangerStopwatch += Time.fixedDeltaTime;
             outOfDanger = outOfDangerStopwatch >= 7f;
-            spreadBloom = Math.Max(0f, spreadBloom - Time.fixedDeltaTime);
             RecalculateStats();
         }
 
@@ -271,7 +269,7 @@ namespace RoR2
             timedBuffs.Add((buffDef, Time.time + duration));
             AddBuff(buffDef);
         }
-        public void AddSpreadBloom(float value) => spreadBloom = Math.Min(1f, spreadBloom + value);
+        public void AddSpreadBloom(float value) { }
     }
 
     public class HealthComponent : MonoBehaviour
@@ -356,12 +354,10 @@ namespace RoR2
         public GameObject bodyPrefab;
         public TeamIndex teamIndex;
         public Inventory inventory => GetComponent<Inventory>();
-        CharacterBody body;
-        public CharacterBody GetBody() => body;
 
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
         {
-            body = Instantiate(bodyPrefab, position, rotation).GetComponent<CharacterBody>();
+            var body = Instantiate(bodyPrefab, position, rotation).GetComponent<CharacterBody>();
             body.master = this;
             body.teamComponent.teamIndex = teamIndex;
             return body;

@@ -99,7 +99,7 @@ namespace RoR2
                 Vector3 point = origin + dir * end;
                 if (hit)
                 {
-                    hit.healthComponent.TakeDamage(new DamageInfo { damage = damage, crit = isCrit, attacker = owner, inflictor = owner, position = point, force = dir * force, procCoefficient = procCoefficient, damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask });
+                    hit.healthComponent.TakeDamage(new DamageInfo { damage = damage, crit = isCrit, attacker = owner, position = point, force = dir * force, procCoefficient = procCoefficient, damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask });
                     if (hitEffectPrefab) EffectManager.SimpleImpactEffect(hitEffectPrefab, point, -dir, true);
                 }
                 if (tracerEffectPrefab) EffectManager.SpawnEffect(tracerEffectPrefab, new EffectData { origin = point, start = muzzle ? muzzle.position : origin }, true);
@@ -111,7 +111,7 @@ namespace RoR2
     {
         public enum FalloffModel { None, Linear }
         public Vector3 position;
-        public GameObject attacker, inflictor;
+        public GameObject attacker;
         public AttackerFiltering attackerFiltering;
         public float baseDamage, radius, procCoefficient = 1f, baseForce;
         public bool crit;
@@ -126,7 +126,7 @@ namespace RoR2
             foreach (HurtBox h in search.RefreshCandidates().FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(teamIndex)).FilterCandidatesByDistinctHurtBoxEntities().GetHurtBoxes())
             {
                 if (attackerFiltering == AttackerFiltering.NeverHitSelf && h.healthComponent.gameObject == attacker) continue;
-                h.healthComponent.TakeDamage(new DamageInfo { damage = baseDamage, crit = crit, attacker = attacker, inflictor = inflictor, position = h.transform.position, force = (h.transform.position - position).normalized * baseForce, procCoefficient = procCoefficient, damageType = damageType });
+                h.healthComponent.TakeDamage(new DamageInfo { damage = baseDamage, crit = crit, attacker = attacker, position = h.transform.position, force = (h.transform.position - position).normalized * baseForce, procCoefficient = procCoefficient, damageType = damageType });
             }
         }
     }
@@ -228,7 +228,7 @@ namespace RoR2.Projectile
         {
             HurtBox hurtBox = target.GetComponent<HurtBox>();
             HealthComponent victim = hurtBox ? hurtBox.healthComponent : target.GetComponent<HealthComponent>();
-            if (victim) victim.TakeDamage(new DamageInfo { damage = damage, crit = crit, attacker = owner, inflictor = gameObject, position = transform.position, force = transform.forward * force, damageType = damageType });
+            if (victim) victim.TakeDamage(new DamageInfo { damage = damage, crit = crit, attacker = owner, position = transform.position, force = transform.forward * force, damageType = damageType });
             Destroy(gameObject);
         }
     }

@@ -51,7 +51,7 @@ namespace RoR2
             return display;
         }
 
-        /// <summary>Leaves character select and starts the run as the registered survivor.</summary>
+        /// <summary>Leaves character select (as spawning a master does) and starts the run as the registered survivor.</summary>
         public CharacterBody Spawn(uint skin = 0)
         {
             UnityEngine.Object.Destroy(display);
@@ -70,6 +70,7 @@ namespace RoR2
         public CharacterBody SpawnMaster(string masterName, TeamIndex team, Vector3 position)
         {
             GameObject prefab = ContentManager.masterPrefabs.FirstOrDefault(m => m.name == masterName) ?? throw new ArgumentException("no master " + masterName);
+            UnityEngine.Object.Destroy(display);
             var master = UnityEngine.Object.Instantiate(prefab).GetComponent<CharacterMaster>();
             master.teamIndex = team;
             CharacterBody body = master.SpawnBody(position, Quaternion.identity);

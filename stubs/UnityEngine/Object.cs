@@ -52,7 +52,6 @@ namespace UnityEngine
         }
         void Attach(Component c) { c.go = this; components.Add(c); }
 
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
         internal bool live => !destroyed && activeInHierarchy && transform.root.gameObject.sceneRoot;
         public void SetActive(bool value) { if (active != value) Engine.Change(this, () => active = value); }
@@ -161,7 +160,6 @@ namespace UnityEngine
             set => localRotation = _parent is null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up => rotation * Vector3.up;
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -187,15 +185,12 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => System.Diagnostics.Trace.WriteLine(message);
         public static void LogWarning(object message) => System.Diagnostics.Trace.TraceWarning("{0}", message);
-        public static void LogError(object message) => System.Diagnostics.Trace.TraceError("{0}", message);
     }
 
     public static class Random
     {
-        static System.Random rng = new System.Random(0);
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        static readonly System.Random rng = new System.Random(0);
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * value;
     }
