@@ -59,14 +59,13 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
-            var c = (Component)Activator.CreateInstance(type, true);
-            Attach(c);
+            Component c = Attach(type);
             if (live) Engine.Enable(c);
             return c;
         }
-        internal Component AttachCopy(Component source)
+        internal Component Attach(Type type)
         {
-            var c = (Component)Activator.CreateInstance(source.GetType(), true);
+            var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             return c;
         }
@@ -323,7 +322,7 @@ namespace UnityEngine
                 map[s] = c;
                 map[s.transform] = c.transform;
                 if (parent != null) c.transform.AttachTo(parent);
-                foreach (Component comp in s.components) if (!(comp is Transform)) map[comp] = c.AttachCopy(comp);
+                foreach (Component comp in s.components) if (!(comp is Transform)) map[comp] = c.Attach(comp.GetType());
                 foreach (Transform child in s.transform.children) Copy(child.gameObject, c.transform);
                 return c;
             }
