@@ -30,7 +30,7 @@ namespace Liberator
 		{
 			base.OnEnter();
 			// The mode is fixed at entry; later changes to grounded or sprinting do not switch it.
-			bunker = behaviour.grounded;
+			bunker = behaviour.grounded && !characterBody.isSprinting;
 			tank = characterBody.isSprinting;
 			controller = GetModelTransform().GetComponent<PrintController>();
 			// Cloak with no shield would end at once, so the authority backs out before any

@@ -146,10 +146,19 @@ namespace Liberator.Tests
                 run.Press("special");
                 run.Wait(20.1f);
                 Assert.Single(Game.Events("sound Play_Liberator_Marine_VO"));
+                run.Press("special");
+                run.Wait(8f);
+                run.Hold("sprint");
+                run.Move(Vector3.forward);
+                run.Press("special");
+                run.Release("sprint");
+                run.Move(Vector3.zero);
+                run.Wait(20.1f);
+                Assert.Single(Game.Events("sound Play_Liberator_Adjutant_VO"));
                 File.WriteAllText(path, config);
                 MainPlugin.config.Reload();
                 run.Wait(20f);
-                Assert.Single(Game.Events("_VO"));
+                Assert.Equal(2, Game.Events("_VO").Length);
             }
             finally
             {
