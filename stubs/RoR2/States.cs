@@ -73,7 +73,8 @@ namespace RoR2
     }
 
     /// <summary>A skill slot: its skill (the highest-priority override, else the family's first),
-    /// stock and recharge, and the state machine named by the skill.</summary>
+    /// stock (kept for each skill while another is assigned) and recharge, and the state machine
+    /// named by the skill.</summary>
     public class GenericSkill : MonoBehaviour
     {
         public enum SkillOverridePriority { Default, Loadout, Upgrade, Replacement, Contextual, Network }
@@ -85,6 +86,7 @@ namespace RoR2
         public EntityStateMachine stateMachine { get; private set; }
         public int stock;
         float rechargeStopwatch;
+        readonly Dictionary<SkillDef, int> stocks = new Dictionary<SkillDef, int>();
         readonly List<(object source, SkillDef skill, SkillOverridePriority priority)> overrides = new List<(object, SkillDef, SkillOverridePriority)>();
 
         public int maxStock => skillDef ? skillDef.baseMaxStock : 0;
@@ -97,15 +99,15 @@ namespace RoR2
             if (!_skillFamily) return;
             baseSkill = _skillFamily.variants[0].skillDef;
             Assign(baseSkill);
-            stock = maxStock;
         }
 
         void Assign(SkillDef skill)
         {
+            if (skillDef) stocks[skillDef] = stock;
             skillDef = skill;
             stateMachine = GetComponents<EntityStateMachine>().FirstOrDefault(m => m.customName == skill.activationStateMachineName);
             skillInstanceData = skill.OnAssigned(this);
-            if (skill.fullRestockOnAssign || stock > maxStock) stock = maxStock;
+            stock = skill.fullRestockOnAssign || !stocks.TryGetValue(skill, out int kept) ? maxStock : kept;
             rechargeStopwatch = 0f;
         }
 
