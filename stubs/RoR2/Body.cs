@@ -149,7 +149,6 @@ namespace RoR2
         public DamageInfo damageInfo;
         public HealthComponent victim;
         public CharacterBody victimBody => victim.body;
-        public GameObject attacker => damageInfo.attacker;
     }
 
     public static class GlobalEventManager
