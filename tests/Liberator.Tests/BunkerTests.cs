@@ -137,7 +137,7 @@ namespace Liberator.Tests
         [Fact]
         public void VoiceOverPlaysEveryTwentySecondsOfAModeOnlyWhenEnabled()
         {
-            string path = Path.Combine("BepInEx", "config", MainPlugin.MODUID + ".cfg"), config = File.ReadAllText(path);
+            string path = Game.configPath, config = File.ReadAllText(path);
             try
             {
                 File.WriteAllText(path, config.Replace("Enable Voice Over = false", "Enable Voice Over = true"));

@@ -14,6 +14,7 @@ namespace Liberator.Tests
     static class Game
     {
         internal static readonly BaseUnityPlugin plugin = Load();
+        internal static readonly string configPath = System.IO.Path.Combine("BepInEx", "config", MainPlugin.MODUID + ".cfg");
 
         static BaseUnityPlugin Load()
         {

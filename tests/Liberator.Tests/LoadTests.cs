@@ -14,7 +14,7 @@ namespace Liberator.Tests
         public void LoaderStartsThePluginWhichRegistersTheSurvivorAndItsContent()
         {
             Assert.IsType<MainPlugin>(Game.plugin);
-            string config = File.ReadAllText(Path.Combine("BepInEx", "config", MainPlugin.MODUID + ".cfg"));
+            string config = File.ReadAllText(Game.configPath);
             Assert.Contains("[General]\nEnable Voice Over = false", config.Replace("\r", ""));
             Assert.Contains("[Tank]\nCamera Height = 25", config.Replace("\r", ""));
 

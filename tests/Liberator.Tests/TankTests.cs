@@ -74,7 +74,7 @@ namespace Liberator.Tests
         [Fact]
         public void VentBurnsAroundTheTankAndTheToggleRestartsTheCannonWithTheReloadedCameraHeight()
         {
-            string path = Path.Combine("BepInEx", "config", MainPlugin.MODUID + ".cfg"), config = File.ReadAllText(path);
+            string path = Game.configPath, config = File.ReadAllText(path);
             try
             {
                 Run run = Game.Start();
