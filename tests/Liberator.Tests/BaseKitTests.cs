@@ -7,7 +7,7 @@ namespace Liberator.Tests
 {
     public class BaseKitTests
     {
-        static CharacterBody Enemy(Run run, float x, float z) => run.SpawnMaster("CommandoMonsterMaster", TeamIndex.Monster, new Vector3(x, 0, z));
+        static CharacterBody Enemy(Run run, float x, float z) => Game.Commando(run, TeamIndex.Monster, x, z);
 
         static float Hit(CharacterBody victim, GameObject attacker, float damage, float procCoefficient = 1f)
         {

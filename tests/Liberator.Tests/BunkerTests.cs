@@ -11,14 +11,6 @@ namespace Liberator.Tests
 {
     public class BunkerTests
     {
-        static CharacterBody Spawn(Run run, TeamIndex team, float x, float z, float health = 110f)
-        {
-            CharacterBody body = run.SpawnMaster("CommandoMonsterMaster", team, new Vector3(x, 0, z));
-            body.baseMaxHealth = health;
-            run.Step();
-            return body;
-        }
-
         static string[] SkillNames(CharacterBody body) => new[] { body.skillLocator.primary, body.skillLocator.secondary, body.skillLocator.utility }
             .Select(s => Language.GetString(s.skillNameToken)).ToArray();
 
@@ -28,7 +20,7 @@ namespace Liberator.Tests
         public void TheGroundedSpecialHoldsTheBodyInABunkerThatArmsHealsAndMarks()
         {
             Run run = Game.Start();
-            CharacterBody player = run.player, enemy = Spawn(run, TeamIndex.Monster, 0, 40), ally = Spawn(run, TeamIndex.Player, 10, 10);
+            CharacterBody player = run.player, enemy = Game.Commando(run, TeamIndex.Monster, 0, 40), ally = Game.Commando(run, TeamIndex.Player, 10, 10);
             run.Press("special");
             run.Wait(0.7f);
             Assert.IsType<Stationary>(player.GetComponent<EntityStateMachine>().state);
@@ -68,7 +60,7 @@ namespace Liberator.Tests
         public void BunkerSkillsShootPushAndFireTheLaserOnAFullBar()
         {
             Run run = Game.Start();
-            CharacterBody far = Spawn(run, TeamIndex.Monster, 0, 20, 5000f), near = Spawn(run, TeamIndex.Monster, 6, 6, 5000f);
+            CharacterBody far = Game.Commando(run, TeamIndex.Monster, 0, 20, 5000f), near = Game.Commando(run, TeamIndex.Monster, 6, 6, 5000f);
             run.Aim(new Vector3(0, -0.045f, 1));
             run.Press("special");
             run.Wait(0.5f);
@@ -148,11 +140,7 @@ namespace Liberator.Tests
                 Assert.Single(Game.Events("sound Play_Liberator_Marine_VO"));
                 run.Press("special");
                 run.Wait(8f);
-                run.Hold("sprint");
-                run.Move(Vector3.forward);
-                run.Press("special");
-                run.Release("sprint");
-                run.Move(Vector3.zero);
+                Game.EnterTank(run);
                 run.Wait(20.1f);
                 Assert.Single(Game.Events("sound Play_Liberator_Adjutant_VO"));
                 File.WriteAllText(path, config);

@@ -30,6 +30,29 @@ namespace Liberator.Tests
             return run;
         }
 
+        /// <summary>A Commando master's body on the team at (x, 0, z), with its health raised when asked.</summary>
+        internal static CharacterBody Commando(Run run, TeamIndex team, float x, float z, float? health = null)
+        {
+            CharacterBody body = run.SpawnMaster("CommandoMonsterMaster", team, new Vector3(x, 0, z));
+            if (health.HasValue)
+            {
+                body.baseMaxHealth = health.Value;
+                run.Step();
+            }
+            return body;
+        }
+
+        /// <summary>Sprints forward into the special, which makes the tank.</summary>
+        internal static void EnterTank(Run run)
+        {
+            run.Hold("sprint");
+            run.Move(Vector3.forward);
+            run.Press("special");
+            run.Release("sprint");
+            run.Move(Vector3.zero);
+            run.Step();
+        }
+
         internal static string[] Events(string text) => Engine.events.Where(e => e.Contains(text)).ToArray();
     }
 }

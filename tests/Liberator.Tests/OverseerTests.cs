@@ -6,8 +6,6 @@ namespace Liberator.Tests
 {
     public class OverseerTests
     {
-        static CharacterBody Spawn(Run run, TeamIndex team, float x, float z) => run.SpawnMaster("CommandoMonsterMaster", team, new Vector3(x, 0, z));
-
         static void AimAt(Run run, CharacterBody target)
         {
             run.Aim(target.modelLocator.modelTransform.GetComponentInChildren<HurtBox>().transform.position - run.player.inputBank.aimOrigin);
@@ -18,7 +16,7 @@ namespace Liberator.Tests
         public void TheAirborneSpecialCloaksAlliesSnipesTeleportsAndEndsWithTheShield()
         {
             Run run = Game.Start();
-            CharacterBody player = run.player, near = Spawn(run, TeamIndex.Player, 0, 15), far = Spawn(run, TeamIndex.Player, 0, 30), enemy = Spawn(run, TeamIndex.Monster, 5, 5);
+            CharacterBody player = run.player, near = Game.Commando(run, TeamIndex.Player, 0, 15), far = Game.Commando(run, TeamIndex.Player, 0, 30), enemy = Game.Commando(run, TeamIndex.Monster, 5, 5);
             BuffDef cloak = (BuffDef)GameAssets.catalog["RoR2/Base/Common/bdCloak.asset"];
             run.Move(Vector3.up);
             run.Wait(0.3f);
@@ -67,14 +65,14 @@ namespace Liberator.Tests
         {
             Run run = Game.Start();
             run.player.skillLocator.utility.SetSkillOverride(this, MainPlugin.utilityOverride, GenericSkill.SkillOverridePriority.Replacement);
-            CharacterBody enemy = Spawn(run, TeamIndex.Monster, 0, 20);
+            CharacterBody enemy = Game.Commando(run, TeamIndex.Monster, 0, 20);
             AimAt(run, enemy);
             run.Press("utility");
             Assert.Equal(new Vector3(0, 0, 20), enemy.transform.position);
             Assert.Equal(Vector3.zero, run.player.transform.position);
             Assert.Empty(Game.Events("HuntressBlinkEffect"));
 
-            CharacterBody ally = Spawn(run, TeamIndex.Player, 1, 30);
+            CharacterBody ally = Game.Commando(run, TeamIndex.Player, 1, 30);
             run.Wait(5f);
             run.Press("utility");
             Assert.Equal(new Vector3(0, 0, 20), enemy.transform.position);

@@ -9,22 +9,11 @@ namespace Liberator.Tests
 {
     public class TankTests
     {
-        static CharacterBody Enemy(Run run, float x, float z)
-        {
-            CharacterBody body = run.SpawnMaster("CommandoMonsterMaster", TeamIndex.Monster, new Vector3(x, 0, z));
-            body.baseMaxHealth = 5000f;
-            run.Step();
-            return body;
-        }
+        static CharacterBody Enemy(Run run, float x, float z) => Game.Commando(run, TeamIndex.Monster, x, z, 5000f);
 
         static TankBehaviour EnterTank(Run run)
         {
-            run.Hold("sprint");
-            run.Move(Vector3.forward);
-            run.Press("special");
-            run.Release("sprint");
-            run.Move(Vector3.zero);
-            run.Step();
+            Game.EnterTank(run);
             return run.player.GetComponent<Behaviour>().tankBehaviour;
         }
 
