@@ -55,7 +55,7 @@ namespace Liberator
                 List<HealthComponent> toRemove = new List<HealthComponent>();
                 foreach (KeyValuePair<HealthComponent, GameObject> kvp in heals)
                 {
-                    if (Vector3.Distance(kvp.Key.transform.position, base.transform.position) > healRadius)
+                    if (!kvp.Key || Vector3.Distance(kvp.Key.transform.position, base.transform.position) > healRadius)
                     {
                         toRemove.Add(kvp.Key);
                     }

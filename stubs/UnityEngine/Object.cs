@@ -88,7 +88,7 @@ namespace UnityEngine
         internal bool awoken, started;
         internal Dictionary<string, Action> calls;
         public GameObject gameObject => go;
-        public Transform transform => go.transform;
+        public Transform transform => destroyed ? throw new NullReferenceException($"The {GetType().Name} has been destroyed") : go.transform;
         public override string name { get => go.name; set => go.name = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
         public T[] GetComponents<T>() => go.GetComponents<T>();

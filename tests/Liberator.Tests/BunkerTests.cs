@@ -42,7 +42,11 @@ namespace Liberator.Tests
             run.Wait(2f);
             Assert.Equal(15f, player.healthComponent.shield, 0);
             Assert.InRange(ally.healthComponent.health, 59.6f, 60.9f);
-            Assert.Contains(Engine.SceneObjects(), g => g.name == "HealLine(Clone)");
+            Assert.Equal(2, Engine.SceneObjects().Count(g => g.name == "HealLine(Clone)"));
+            Object.Destroy(ally.gameObject);
+            run.Wait(0.6f);
+            Assert.Equal(1, Engine.SceneObjects().Count(g => g.name == "HealLine(Clone)"));
+            Assert.True(enemy.HasBuff(Prefabs.passiveHighlight));
 
             run.Press("special");
             run.Wait(0.1f);
