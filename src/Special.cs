@@ -230,10 +230,8 @@ namespace Liberator
 				bunkerMat.SetColor("_Color", Color.Lerp(Color.white, Color.red, barBehaviour.barPercentage));
 			}
 
-			// Operator precedence makes this (authority and pressed after 0.4 s) or (not bunker
-			// and no shield), so shield loss ends tank and cloak on every machine, not just the
-			// authority.
-			if (isAuthority && fixedAge >= 0.4f && inputBank.skill4.justPressed || (!bunker && healthComponent.shield <= 0))
+			// The authority ends the mode on a press after 0.4 s, or when cloak runs out of shield.
+			if (isAuthority && (fixedAge >= 0.4f && inputBank.skill4.justPressed || (!bunker && !tank && healthComponent.shield <= 0)))
 			{
 				outer.SetNextStateToMain();
 				return;

@@ -75,9 +75,8 @@ namespace Liberator
 				FireProjectile(muzzleR, 1);
 			}
 
-			// Precedence makes a lost target end the state on any machine, not only on the
-			// authority.
-			if (isAuthority && (missileCount >= maxMissiles && fixedAge >= 1) || !target)
+			// The authority ends the state after the last volley, or when the target is lost.
+			if (isAuthority && (missileCount >= maxMissiles && fixedAge >= 1 || !target))
 			{
 				outer.SetNextStateToMain();
 				return;

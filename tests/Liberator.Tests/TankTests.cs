@@ -49,7 +49,9 @@ namespace Liberator.Tests
             Assert.Equal(25f, cameraPos.localPosition.y);
             Assert.Equal(cameraPos.position, run.cameraRig.transform.position);
 
+            player.healthComponent.shield = 0f;
             run.Wait(0.5f);
+            Assert.True(tank);
             run.Press("special");
             run.Wait(0.1f);
             Assert.False(tank);
