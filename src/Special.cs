@@ -176,6 +176,7 @@ namespace Liberator
 				printController.printCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
 			}
 			printController.enabled = true;
+			printController.age = 0;
 			printController.disableWhenFinished = false;
 
             if (destroy)
@@ -275,10 +276,6 @@ namespace Liberator
 				{
 					request.Dispose();
 				}
-
-				// The tank object is destroyed at once after its fade-out is set up, so the
-				// print-out does not get to play on it.
-				Destroy(attachment);
 			}
 			else if (bunker)
 			{

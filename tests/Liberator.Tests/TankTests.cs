@@ -54,6 +54,8 @@ namespace Liberator.Tests
             Assert.True(tank);
             run.Press("special");
             run.Wait(0.1f);
+            Assert.True(tank && tank.GetComponent<PrintController>().enabled);
+            run.Wait(0.8f);
             Assert.False(tank);
             Assert.Single(player.modelLocator.modelTransform.GetComponentsInChildren<SkinnedMeshRenderer>());
             Assert.Equal(1f, player.characterMotor.walkSpeedPenaltyCoefficient);
