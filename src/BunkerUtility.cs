@@ -110,7 +110,7 @@ namespace Liberator
                     origin = aimRay.origin,
                     damage = damageStat * damageCoefficient,
                     damageColorIndex = DamageColorIndex.Default,
-                    damageType = DamageTypeCombo.GenericPrimary | DamageType.BypassArmor,
+                    damageType = DamageTypeCombo.GenericUtility | DamageType.BypassArmor,
                     falloffModel = BulletAttack.FalloffModel.None,
                     maxDistance = 999f,
                     force = 770f,

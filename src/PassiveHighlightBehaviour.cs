@@ -46,7 +46,7 @@ namespace Liberator
 
         private void OnDestroy()
         {
-            overlay.Destroy();
+            overlay?.Destroy();
         }
     }
 }

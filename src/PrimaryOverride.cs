@@ -69,7 +69,7 @@ namespace Liberator
                     tracerEffectPrefab = Prefabs.sniperTracer2,
                     spreadPitchScale = 1f,
                     spreadYawScale = 1f,
-                    hitEffectPrefab = muzzleflash,
+                    hitEffectPrefab = hiteffect,
                 }.Fire();
             }
         }
