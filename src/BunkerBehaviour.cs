@@ -35,17 +35,17 @@ namespace Liberator
                 // The heal and mark radius is half the owner's armor. For example, 200 armor gives
                 // a radius of 100.
                 float healRadius = baseBody.armor / 2;
-                foreach (TeamComponent cb in TeamComponent.GetTeamMembers(baseBody.teamComponent.teamIndex))
+                foreach (TeamComponent member in TeamComponent.GetTeamMembers(baseBody.teamComponent.teamIndex))
                 {
-                    if (cb.body.healthComponent.alive && (Vector3.Distance(cb.transform.position, base.transform.position) <= healRadius))
+                    if (member.body.healthComponent.alive && (Vector3.Distance(member.transform.position, base.transform.position) <= healRadius))
                     {
-                        if (!heals.ContainsKey(cb.body.healthComponent))
+                        if (!heals.ContainsKey(member.body.healthComponent))
                         {
                             GameObject line = GameObject.Instantiate<GameObject>(Prefabs.healLine);
                             // The line runs from the owner's core to the ally's core, or to the
                             // ally's root transform if it has no core transform.
-                            line.GetComponent<LineBetweenTransforms>().transformNodes = new Transform[] { baseBody.coreTransform, cb.body.coreTransform ? cb.body.coreTransform : cb.body.transform };
-                            heals.Add(cb.body.healthComponent, line);
+                            line.GetComponent<LineBetweenTransforms>().transformNodes = new Transform[] { baseBody.coreTransform, member.body.coreTransform ? member.body.coreTransform : member.body.transform };
+                            heals.Add(member.body.healthComponent, line);
                         }
                     }
                     

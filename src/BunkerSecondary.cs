@@ -40,23 +40,23 @@ namespace Liberator
                 sphereSearch.mask = LayerIndex.entityPrecise.mask;
                 // Distinct-entity filtering means an enemy with several hurtboxes is hit only
                 // once.
-                HurtBox[] array = sphereSearch.RefreshCandidates().FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(base.teamComponent.teamIndex)).FilterCandidatesByDistinctHurtBoxEntities().OrderCandidatesByDistance().GetHurtBoxes();
-                foreach (HurtBox hurtBox in array)
+                HurtBox[] hurtBoxes = sphereSearch.RefreshCandidates().FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(base.teamComponent.teamIndex)).FilterCandidatesByDistinctHurtBoxEntities().OrderCandidatesByDistance().GetHurtBoxes();
+                foreach (HurtBox hurtBox in hurtBoxes)
                 {
                     if (hurtBox.healthComponent.alive)
                     {
                         // Mass stays 0 when the target has neither motor, so it takes damage but
                         // no push. Force scales with mass, so heavy and light targets are moved
                         // alike.
-                        float num2 = 0f;
-                        RoR2.RigidbodyMotor component2 = hurtBox.healthComponent.GetComponent<RoR2.RigidbodyMotor>();
+                        float mass = 0f;
+                        RoR2.RigidbodyMotor rigidbodyMotor = hurtBox.healthComponent.GetComponent<RoR2.RigidbodyMotor>();
                         if ((bool)hurtBox.healthComponent.body.characterMotor)
                         {
-                            num2 = hurtBox.healthComponent.body.characterMotor.mass;
+                            mass = hurtBox.healthComponent.body.characterMotor.mass;
                         }
-                        else if ((bool)component2)
+                        else if ((bool)rigidbodyMotor)
                         {
-                            num2 = component2.mass;
+                            mass = rigidbodyMotor.mass;
                         }
                         DamageInfo damageInfo = new DamageInfo();
                         damageInfo.position = hurtBox.transform.position;
@@ -65,7 +65,7 @@ namespace Liberator
                         damageInfo.damage = damageStat * 1.5f;
                         damageInfo.crit = base.RollCrit();
                         damageInfo.damageType = DamageTypeCombo.GenericSecondary;
-                        damageInfo.force = (hurtBox.transform.position - base.transform.position).normalized * num2 * behaviour.knockbackCoeff;
+                        damageInfo.force = (hurtBox.transform.position - base.transform.position).normalized * mass * behaviour.knockbackCoeff;
                         // The push is applied even to targets that would normally reject force.
                         damageInfo.canRejectForce = false;
                         hurtBox.healthComponent.TakeDamage(damageInfo);

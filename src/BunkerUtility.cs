@@ -40,10 +40,10 @@ namespace Liberator
             // s.
             fireInterval /= attackSpeedStat;
             muzzleRoot = behaviour.bunkerChildLocator.FindChild("muzzleRoot");
-            Transform transform = behaviour.bunkerChildLocator.FindChild("muzzle");
-            laserEffect = UnityEngine.Object.Instantiate<GameObject>(Prefabs.bunkerLaser, transform.position, UnityEngine.Quaternion.identity, transform);
-            ChildLocator component = laserEffect.GetComponent<ChildLocator>();
-            laserPoint = component.FindChild("LaserEnd");
+            Transform muzzle = behaviour.bunkerChildLocator.FindChild("muzzle");
+            laserEffect = UnityEngine.Object.Instantiate<GameObject>(Prefabs.bunkerLaser, muzzle.position, UnityEngine.Quaternion.identity, muzzle);
+            ChildLocator childLocator = laserEffect.GetComponent<ChildLocator>();
+            laserPoint = childLocator.FindChild("LaserEnd");
             AkSoundEngine.PostEvent("Play_Liberator_Laser_Start", gameObject);
             ID = AkSoundEngine.PostEvent("Play_Liberator_Laser_Loop", gameObject);
             request = base.cameraTargetParams.RequestAimType(CameraTargetParams.AimType.Aura);
@@ -100,7 +100,7 @@ namespace Liberator
             if (base.isAuthority)
             {
                 Ray aimRay = base.GetAimRay();
-                float num = 0.085f * 0.5f;
+                float spread = 0.085f * 0.5f;
                 // No falloff and armor bypass. The stopper mask equals the hit mask, so each
                 // bullet stops at the first thing it hits.
                 new BulletAttack
@@ -115,8 +115,8 @@ namespace Liberator
                     maxDistance = 999f,
                     force = 770f,
                     hitMask = LayerIndex.CommonMasks.bullet,
-                    minSpread = -num,
-                    maxSpread = num,
+                    minSpread = -spread,
+                    maxSpread = spread,
                     isCrit = base.RollCrit(),
                     owner = base.gameObject,
                     muzzleName = "",

@@ -15,10 +15,10 @@ namespace Liberator
             On.RoR2.HealthComponent.TakeDamageForce_Vector3_bool_bool += HealthComponent_TakeDamageForce_Vector3_bool_bool;
             // This subscribes to the server-only death event, so kill counting happens only on the
             // server.
-            GlobalEventManager.onCharacterDeathServer += GlobalEventManager_onCharacterDeathGlobal;
+            GlobalEventManager.onCharacterDeathServer += GlobalEventManager_onCharacterDeathServer;
         }
 
-        private static void GlobalEventManager_onCharacterDeathGlobal(DamageReport damageReport)
+        private static void GlobalEventManager_onCharacterDeathServer(DamageReport damageReport)
         {
             if (damageReport.victimBody)
             {

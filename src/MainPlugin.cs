@@ -77,9 +77,9 @@ namespace Liberator
             // The body is cloned from the base game's Commando body so it inherits the standard
             // components (motor, health, skill locator, state machines) that the rest of this
             // method reconfigures rather than adds.
-            GameObject lib = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoBody.prefab").WaitForCompletion();
+            GameObject commandoBody = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoBody.prefab").WaitForCompletion();
 
-            characterPrefab = PrefabAPI.InstantiateClone(lib, "LiberatorBody", true);
+            characterPrefab = PrefabAPI.InstantiateClone(commandoBody, "LiberatorBody", true);
             characterPrefab.AddComponent<BarBehaviour>();
             Behaviour behaviour = characterPrefab.AddComponent<Behaviour>();
             behaviour.maxTrackingDistance = 60f;
@@ -193,7 +193,7 @@ namespace Liberator
             CameraTargetParams bodyPrefabCameraTargetParams = characterPrefab.GetComponent<CameraTargetParams>();
             // Camera parameters are read from the original Commando prefab because the clone's own
             // camera pivot was destroyed above.
-            bodyPrefabCameraTargetParams.cameraParams = lib.GetComponent<CameraTargetParams>().cameraParams;
+            bodyPrefabCameraTargetParams.cameraParams = commandoBody.GetComponent<CameraTargetParams>().cameraParams;
             bodyPrefabCameraTargetParams.cameraPivotTransform = null;
             bodyPrefabCameraTargetParams.recoil = Vector2.zero;
             bodyPrefabCameraTargetParams.dontRaycastToPivot = false;

@@ -337,8 +337,8 @@ namespace Liberator
 
             missileMuzzleEffect = Instantiate("RoR2/Base/Common/VFX/OmniExplosionVFXQuick.prefab", "MissileMuzzleEffect");
             missileMuzzleEffect.transform.localScale = Vector3.one * 0.5f;
-            ParticleSystem[] systems3 = missileMuzzleEffect.GetComponentsInChildren<ParticleSystem>();
-            foreach (ParticleSystem system in systems3)
+            ParticleSystem[] missileMuzzleSystems = missileMuzzleEffect.GetComponentsInChildren<ParticleSystem>();
+            foreach (ParticleSystem system in missileMuzzleSystems)
             {
                 var main = system.main;
                 // Hierarchy scaling makes the particles follow the half-size root scale set above.

@@ -41,7 +41,7 @@ namespace Liberator
             {
                 Ray aimRay = base.GetAimRay();
                 // Spread is half of 0.085, giving ±0.0425 around the aim.
-                float num = 0.085f * 0.5f;
+                float spread = 0.085f * 0.5f;
                 new BulletAttack
                 {
                     bulletCount = 1u,
@@ -54,8 +54,8 @@ namespace Liberator
                     maxDistance = 300f,
                     force = 20f,
                     hitMask = LayerIndex.CommonMasks.bullet,
-                    minSpread = -num,
-                    maxSpread = num,
+                    minSpread = -spread,
+                    maxSpread = spread,
                     isCrit = base.RollCrit(),
                     owner = base.gameObject,
                     muzzleName = muzzle,

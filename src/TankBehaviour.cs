@@ -114,8 +114,8 @@ namespace Liberator
                     // A positive forward speed scrolls the treads forward; otherwise they scroll
                     // in reverse. The scroll rate scales with move speed.
                     bool moveDir = baseAnimator.GetFloat("forwardSpeed") > 0;
-                    Vector2 material = Vector2.up * baseTextureSpeed * (baseBody.moveSpeed / baseBody.baseMoveSpeed) * Time.fixedDeltaTime;
-                    treadsMat.SetTextureOffset("_MainTex", treadsMat.GetTextureOffset("_MainTex") + (material * (moveDir ? 1 : -1)));
+                    Vector2 offset = Vector2.up * baseTextureSpeed * (baseBody.moveSpeed / baseBody.baseMoveSpeed) * Time.fixedDeltaTime;
+                    treadsMat.SetTextureOffset("_MainTex", treadsMat.GetTextureOffset("_MainTex") + (offset * (moveDir ? 1 : -1)));
                 }
                 sprintEffectPositions.SetActive(isMoving);
             }

@@ -18,17 +18,16 @@ namespace Liberator
 			
 			GameObject target = null;
 
-			// Despite the name, the mask holds the caster's own team, so only allies are
-			// candidates.
-			TeamMask enemies = TeamMask.none;
-			enemies.AddTeam(teamComponent.teamIndex);
+			// The mask holds the caster's own team, so only allies are candidates.
+			TeamMask allies = TeamMask.none;
+			allies.AddTeam(teamComponent.teamIndex);
 
 			Ray aimRay = GetAimRay();
 			var search = new BullseyeSearch
 			{
 				searchOrigin = aimRay.origin,
 				searchDirection = aimRay.direction,
-				teamMaskFilter = enemies,
+				teamMaskFilter = allies,
 				maxAngleFilter = 25,
 				maxDistanceFilter = 999f,
 				sortMode = BullseyeSearch.SortMode.DistanceAndAngle,
@@ -67,8 +66,8 @@ namespace Liberator
 
 				if (modelTransform)
 				{
-					CharacterModel component = modelTransform.GetComponent<CharacterModel>();
-					if (component)
+					CharacterModel characterModel = modelTransform.GetComponent<CharacterModel>();
+					if (characterModel)
 					{
 						TemporaryOverlayInstance temporaryOverlay = TemporaryOverlayManager.AddOverlay(modelTransform.gameObject);
 						temporaryOverlay.duration = 0.6f;
@@ -76,7 +75,7 @@ namespace Liberator
 						temporaryOverlay.alphaCurve = AnimationCurve.EaseInOut(0, 1, 1, 0);
 						temporaryOverlay.destroyComponentOnEnd = true;
 						temporaryOverlay.originalMaterial = Prefabs.Load<Material>("RoR2/Base/Huntress/matHuntressFlashBright.mat");
-						temporaryOverlay.AddToCharacterModel(component);
+						temporaryOverlay.AddToCharacterModel(characterModel);
 
 						TemporaryOverlayInstance temporaryOverlay2 = TemporaryOverlayManager.AddOverlay(modelTransform.gameObject);
 						temporaryOverlay2.duration = 0.7f;
@@ -84,7 +83,7 @@ namespace Liberator
 						temporaryOverlay2.alphaCurve = AnimationCurve.EaseInOut(0, 1, 1, 0);
 						temporaryOverlay2.destroyComponentOnEnd = true;
 						temporaryOverlay2.originalMaterial = Prefabs.Load<Material>("RoR2/Base/Huntress/matHuntressFlashExpanded.mat");
-						temporaryOverlay2.AddToCharacterModel(component);
+						temporaryOverlay2.AddToCharacterModel(characterModel);
 					}
 				}
 			}
