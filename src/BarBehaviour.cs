@@ -29,7 +29,7 @@ namespace Liberator
         {
             get
             {
-                return ((float)barValue / (float)maxBarValue);
+                return (float)barValue / maxBarValue;
             }
         }
         public bool maxBar

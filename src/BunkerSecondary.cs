@@ -50,11 +50,11 @@ namespace Liberator
                         // alike.
                         float mass = 0f;
                         RoR2.RigidbodyMotor rigidbodyMotor = hurtBox.healthComponent.GetComponent<RoR2.RigidbodyMotor>();
-                        if ((bool)hurtBox.healthComponent.body.characterMotor)
+                        if (hurtBox.healthComponent.body.characterMotor)
                         {
                             mass = hurtBox.healthComponent.body.characterMotor.mass;
                         }
-                        else if ((bool)rigidbodyMotor)
+                        else if (rigidbodyMotor)
                         {
                             mass = rigidbodyMotor.mass;
                         }

@@ -58,14 +58,14 @@ namespace Liberator
                 // Turns the turret root toward the aim every frame.
                 muzzleRoot.forward = Utils.GetForwardDirection(direction);
             }
-            if ((bool)laserEffect)
+            if (laserEffect)
             {
                 // Visual beam only. It ends 999 units along the aim or at the first world hit.
                 // Characters are not in the mask, so the beam draws through them.
                 float distance = 999f;
                 laserEffect.transform.forward = aimRay.direction;
                 Vector3 point = aimRay.GetPoint(distance);
-                if ((bool)Util.CharacterRaycast(base.gameObject, aimRay, out var hitInfo, distance, (int)LayerIndex.world.mask, QueryTriggerInteraction.UseGlobal))
+                if (Util.CharacterRaycast(base.gameObject, aimRay, out var hitInfo, distance, LayerIndex.world.mask, QueryTriggerInteraction.UseGlobal))
                 {
                     point = hitInfo.point;
                 }
@@ -137,9 +137,9 @@ namespace Liberator
         public override void OnExit()
         {
             // The aim request is disposed only if camera params exist.
-            if ((bool)base.cameraTargetParams)
+            if (base.cameraTargetParams)
                 request.Dispose();
-            if ((bool)laserEffect)
+            if (laserEffect)
             {
                 EntityStates.EntityState.Destroy(laserEffect);
             }

@@ -249,7 +249,7 @@ namespace Liberator
             // template doesn't affect them.
             GameObject.Destroy(burrowClone);
 
-            bunkerLaser = Instantiate("RoR2/DLC1/MajorAndMinorConstruct/LaserMajorConstruct.prefab", "BunkerLaser"); ;
+            bunkerLaser = Instantiate("RoR2/DLC1/MajorAndMinorConstruct/LaserMajorConstruct.prefab", "BunkerLaser");
             LineRenderer lineRenderer = bunkerLaser.GetComponentInChildren<LineRenderer>();
             lineRenderer.material = new Material(lineRenderer.material);
             lineRenderer.material.SetColor("_TintColor", new Color32(255, 111, 0, 255));
@@ -496,7 +496,7 @@ namespace Liberator
                     spreadPitchScale = 1f,
                     spreadYawScale = 1f,
                     hitEffectPrefab = hiteffect
-                }; ;
+                };
 
                 bulletAttack.Fire();
             }

@@ -63,7 +63,7 @@ namespace Liberator
 						falloffModel = BlastAttack.FalloffModel.None,
 						procCoefficient = 1f,
 						teamIndex = teamComponent.teamIndex,
-						damageType = DamageTypeCombo.GenericSecondary | (DamageType)128
+						damageType = DamageTypeCombo.GenericSecondary | DamageType.IgniteOnHit
 					}.Fire();
 				}
 			}

@@ -57,7 +57,7 @@ namespace Liberator
 
 			// Each missile leaves 25 degrees to its side of the aim direction and homes on the
 			// target.
-			ProjectileManager.instance.FireProjectile(projectile, muzzle.position, Quaternion.LookRotation(Quaternion.AngleAxis(25 * mult, Vector3.up) * GetAimRay().direction), gameObject, damageStat * 2f, 150, RollCrit(), target: target.gameObject, damageType: (DamageTypeCombo.GenericUtility | DamageType.BypassArmor));
+			ProjectileManager.instance.FireProjectile(projectile, muzzle.position, Quaternion.LookRotation(Quaternion.AngleAxis(25 * mult, Vector3.up) * GetAimRay().direction), gameObject, damageStat * 2f, 150, RollCrit(), target: target, damageType: (DamageTypeCombo.GenericUtility | DamageType.BypassArmor));
 		}
 
 		public override void FixedUpdate()
